@@ -146,7 +146,7 @@ namespace _lormeVo
                 logs.Add(new Tuple<DateTime, string>(time, dwEnrollNumber1));
             }
 
-            foreach (var user in users)
+            foreach (var user in users.GroupBy(u => u.MaNhanVien).Select(g => g.First()))
             {
                 if (!string.IsNullOrEmpty(filterString) && !(user.MaNhanVien.Contains(filterString) ||
                     user.TenNhanVien.IndexOf(filterString, StringComparison.OrdinalIgnoreCase) >= 0))
@@ -233,6 +233,7 @@ namespace _lormeVo
 
             var result = new List<UserIDInfo>();
 
+            objZkeeper.ReadAllUserID(machineNumber);
             while (objZkeeper.GetAllUserID(machineNumber, ref iEnrollNumber, ref iMachineNumber, ref iBackupNumber,
                                            ref iPrivilege, ref iEnabled))
             {

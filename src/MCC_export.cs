@@ -37,8 +37,8 @@ namespace _lormeVo
                     return 0;
                 }
 
-                DateTime vao = DateTime.ParseExact(VAO, "HH:mm", null);
-                DateTime ra = DateTime.ParseExact(RA, "HH:mm", null);
+                DateTime vao = DateTime.ParseExact(VAO, "yyyy-MM-dd HH:mm:ss", null);
+                DateTime ra = DateTime.ParseExact(RA, "yyyy-MM-dd HH:mm:ss", null);
 
 
                 // Tính toán thời gian
@@ -60,4 +60,34 @@ namespace _lormeVo
         }
     }
 
+    public class UserInfo
+    {
+        public int MachineNumber { get; set; }
+        public string MaNhanVien { get; set; }
+        public string TenNhanVien { get; set; }
+        public int FingerIndex { get; set; }
+        public string TmpData { get; set; }
+        public int Privelage { get; set; }
+        public string Password { get; set; }
+        public bool Enabled { get; set; }
+        public string iFlag { get; set; }
+    }
+
+    public class UserIDInfo
+    {
+        public int MachineNumber { get; set; }
+        public int EnrollNumber { get; set; }
+        public int BackUpNumber { get; set; }
+        public int Privelage { get; set; }
+        public int Enabled { get; set; }
+    }
+
+    // Loại dữ liệu cần xóa trên máy chấm công
+    public enum ClearFlag
+    {
+        AttendanceRecords = 1,
+        FingerprintTemplates = 2,
+        OperationRecords = 4,
+        UserInformation = 5
+    }
 }
