@@ -262,9 +262,9 @@ namespace _lormeVo
 
             objZkeeper.ReadAllTemplate(machineNumber); // read all the user's finger templates to the memory
 
-            while (objZkeeper.SSR_GetUserInfo(machineNumber, enrollNo, out sName, out sPassword, out iPrivilege, out bEnabled))//download user infomation from the memory
+            while (index < 10 && objZkeeper.SSR_GetUserInfo(machineNumber, enrollNo, out sName, out sPassword, out iPrivilege, out bEnabled))//download user infomation from the memory
             {
-                if (objZkeeper.GetUserTmpEx(machineNumber, enrollNo, index, out iFlag, out TmpData[0], out idwTmpLen))//get the corresponding template and length from the memory
+                if (objZkeeper.GetUserTmpEx(machineNumber, enrollNo, index++, out iFlag, out TmpData[0], out idwTmpLen))//get the first template of fingers 0-9 and its length from the memory
                     break;
             }
             #endregion
@@ -305,19 +305,25 @@ namespace _lormeVo
                     if (enrollNo != lastEnrollNo)
                     {
                         if (objZkeeper.SSR_SetUserInfo(machineNumber, enrollNo, sName, sPassword, iPrivilege, true))
-                            objZkeeper.SetUserTmpExStr(machineNumber, enrollNo, idwFingerIndex, iflag, strTmp);
+                        {
+                            if (!objZkeeper.SetUserTmpExStr(machineNumber, enrollNo, idwFingerIndex, iflag, strTmp))
+                                return false;
+                        }
                         else
                             return false;
                     }
                     else
                     {
-                        objZkeeper.SetUserTmpExStr(machineNumber, enrollNo, idwFingerIndex, iflag, strTmp);
+                        if (!objZkeeper.SetUserTmpExStr(machineNumber, enrollNo, idwFingerIndex, iflag, strTmp))
+                            return false;
                     }
 
                     lastEnrollNo = enrollNo;
                 }
 
-                return true;
+                var bSuccess = objZkeeper.BatchUpdate(machineNumber); //upload all the data in the memory
+                objZkeeper.RefreshData(machineNumber); //the data in the device should be refreshed
+                return bSuccess;
             }
 
             return false;

@@ -3,7 +3,8 @@
 // folder named by ZKEM_DEVICES (else the current folder); no file means no terminal there.
 // Lines: INFO|firmware|vendor|SDK version|serial|MAC, USER|enroll no|name|password|privilege|enabled 1/0,
 // TMP|enroll no|finger|flag|template, LOG|enroll no|yyyy-MM-dd HH:mm:ss|verify mode|in/out mode|work code; # comments.
-// Changes stay in memory for the rest of the run; the file is never written.
+// Changes stay in memory for the rest of the run; the file is never written. Writes made after
+// BeginBatchUpdate wait for BatchUpdate.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -15,6 +16,7 @@ namespace zkemkeeper
     {
         Dictionary<string, List<string[]>> data;
         int userPos, logPos, error;
+        List<Action> batch;
 
         List<string[]> Users { get { return data["USER"]; } }
         List<string[]> Templates { get { return data["TMP"]; } }
@@ -28,6 +30,7 @@ namespace zkemkeeper
                 error = -1;
                 return false;
             }
+            batch = null;
             data = new[] { "INFO", "USER", "TMP", "LOG" }.ToDictionary(k => k, k => new List<string[]>());
             foreach (var f in File.ReadAllLines(file).Where(l => !l.StartsWith("#")).Select(l => l.Trim().Split('|')))
                 if (data.ContainsKey(f[0]))
@@ -138,14 +141,21 @@ namespace zkemkeeper
             return l[0] != "";
         }
 
-        // Adds a row, or replaces the one whose first keys fields are the same
+        // Adds a row, or replaces the one whose first keys fields are the same; in a batch, at BatchUpdate
         bool Set(List<string[]> rows, int keys, params string[] row)
         {
-            var i = rows.FindIndex(r => r.Take(keys).SequenceEqual(row.Take(keys)));
-            if (i < 0)
-                rows.Add(row);
+            Action set = () =>
+            {
+                var i = rows.FindIndex(r => r.Take(keys).SequenceEqual(row.Take(keys)));
+                if (i < 0)
+                    rows.Add(row);
+                else
+                    rows[i] = row;
+            };
+            if (batch == null)
+                set();
             else
-                rows[i] = row;
+                batch.Add(set);
             return true;
         }
 
@@ -166,7 +176,17 @@ namespace zkemkeeper
 
         public bool BeginBatchUpdate(int dwMachineNumber, int UpdateFlag)
         {
+            batch = new List<Action>();
             return data != null;
+        }
+
+        public bool BatchUpdate(int dwMachineNumber)
+        {
+            if (batch == null)
+                return false;
+            batch.ForEach(set => set());
+            batch = null;
+            return true;
         }
 
         public bool RefreshData(int dwMachineNumber)

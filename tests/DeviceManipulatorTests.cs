@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using _lormeVo;
 using Xunit;
 
@@ -76,8 +77,11 @@ public class DeviceManipulatorTests
     [Fact]
     public void UsersComeWithEachOfTheirTemplates()
     {
+        var client = Terminal.Connect("users");
         Assert.Equal(new[] { "1 An 0 T10 1 14 123 True", "1 An 6 T16 1 14 123 True", "2 Binh 0 T20 1 0  True" },
-            Describe(manipulator.GetAllUserInfo(Terminal.Connect("users"), 1)));
+            Describe(manipulator.GetAllUserInfo(client, 1)));
+        // User 3 has no finger 0 template
+        Assert.True(Task.Run(() => manipulator.GetGeneratLog(client, 1, "3")).Wait(5000));
     }
 
     [Fact]
