@@ -13,7 +13,7 @@ namespace _lormeVo
         {
             var result = new List<UserInfo>();
             string sdwEnrollNumber = string.Empty, sName = string.Empty, sPassword = string.Empty, sTmpData = string.Empty;
-            int iPrivilege = 0, idwFingerIndex = 0, iFlag = 0, iFlag1 = 0;
+            int iPrivilege = 0, idwFingerIndex = 0, iFlag = 0, idwTmpLen = 0;
             bool bEnabled = false;
 
             objZkeeper.ReadAllUserID(machineNumber);//read all the user information to the memory
@@ -23,7 +23,7 @@ namespace _lormeVo
             {
                 for (idwFingerIndex = 0; idwFingerIndex < 10; idwFingerIndex++)
                 {
-                    if (objZkeeper.GetUserTmpExStr(machineNumber, sdwEnrollNumber, idwFingerIndex, out iFlag1, out sTmpData, out iFlag))
+                    if (objZkeeper.GetUserTmpExStr(machineNumber, sdwEnrollNumber, idwFingerIndex, out iFlag, out sTmpData, out idwTmpLen))
                     {
                         var userInfo = new UserInfo();
                         userInfo.MachineNumber = machineNumber;
@@ -34,7 +34,7 @@ namespace _lormeVo
                         userInfo.Privelage = iPrivilege;
                         userInfo.Password = sPassword;
                         userInfo.Enabled = bEnabled;
-                        userInfo.iFlag = iFlag1.ToString();
+                        userInfo.iFlag = iFlag.ToString();
 
                         result.Add(userInfo);
                     }
@@ -47,7 +47,7 @@ namespace _lormeVo
         public ICollection<MachineInfo> GetLogData(ZkemClient objZkeeper, int machineNumber, DateTime fromDate, DateTime toDate,
                                                    string filterString = null)
         {
-            string dwEnrollNumber1 = "";
+            string sdwEnrollNumber = "";
             int idwVerifyMode = 0;
             int idwInOutMode = 0;
             int idwYear = 0;
@@ -61,7 +61,7 @@ namespace _lormeVo
             var users = GetAllUserInfo(objZkeeper, machineNumber);
 
             objZkeeper.ReadAllGLogData(machineNumber);
-            while (objZkeeper.SSR_GetGeneralLogData(machineNumber, out dwEnrollNumber1, out idwVerifyMode,
+            while (objZkeeper.SSR_GetGeneralLogData(machineNumber, out sdwEnrollNumber, out idwVerifyMode,
                                                     out idwInOutMode, out idwYear, out idwMonth, out idwDay, out idwHour,
                                                     out idwMinute, out idwSecond, ref idwWorkcode))
             {
@@ -75,14 +75,14 @@ namespace _lormeVo
                 if (dt < fromDate || dt > adjustedToDate)
                     continue;
 
-                var user = users.FirstOrDefault(u => u.MaNhanVien == dwEnrollNumber1);
+                var user = users.FirstOrDefault(u => u.MaNhanVien == sdwEnrollNumber);
 
-                if (!string.IsNullOrEmpty(filterString) && !(dwEnrollNumber1.Contains(filterString) ||
+                if (!string.IsNullOrEmpty(filterString) && !(sdwEnrollNumber.Contains(filterString) ||
                     (user != null && user.TenNhanVien.IndexOf(filterString, StringComparison.OrdinalIgnoreCase) >= 0)))
                     continue;
                 
                 var existingLog = logs
-                    .Where(x => x.MaNhanVien == Int32.Parse(dwEnrollNumber1) && x.NgayCC == logDate)
+                    .Where(x => x.MaNhanVien == Int32.Parse(sdwEnrollNumber) && x.NgayCC == logDate)
                     .OrderBy(x => DateTime.ParseExact(x.VAO, "yyyy-MM-dd HH:mm:ss", null))
                     .LastOrDefault();
 
@@ -92,7 +92,7 @@ namespace _lormeVo
                 {
                     logs.Add(new MachineInfo
                     {
-                        MaNhanVien = Int32.Parse(dwEnrollNumber1),
+                        MaNhanVien = Int32.Parse(sdwEnrollNumber),
                         NgayCC = logDate,
                         VAO = dateTimeStr,
                         TenNhanVien= user?.TenNhanVien
@@ -122,7 +122,7 @@ namespace _lormeVo
         public ICollection<ReportInfo> GenerateReport(ZkemClient objZkeeper, int machineNumber, DateTime fromDate, DateTime toDate,
             int hour = 5, string filterString = null)
         {
-            string dwEnrollNumber1 = "";
+            string sdwEnrollNumber = "";
             int idwVerifyMode = 0;
             int idwInOutMode = 0;
             int idwYear = 0;
@@ -138,12 +138,12 @@ namespace _lormeVo
             var adjustedToDate = toDate.AddDays(1);
 
             objZkeeper.ReadAllGLogData(machineNumber);
-            while (objZkeeper.SSR_GetGeneralLogData(machineNumber, out dwEnrollNumber1, out idwVerifyMode,
+            while (objZkeeper.SSR_GetGeneralLogData(machineNumber, out sdwEnrollNumber, out idwVerifyMode,
                                                     out idwInOutMode, out idwYear, out idwMonth, out idwDay, out idwHour,
                                                     out idwMinute, out idwSecond, ref idwWorkcode))
             {
                 var time = new DateTime(idwYear, idwMonth, idwDay, idwHour, idwMinute, idwSecond);
-                logs.Add(new Tuple<DateTime, string>(time, dwEnrollNumber1));
+                logs.Add(new Tuple<DateTime, string>(time, sdwEnrollNumber));
             }
 
             foreach (var user in users.GroupBy(u => u.MaNhanVien).Select(g => g.First()))
@@ -209,16 +209,16 @@ namespace _lormeVo
                 }
             }
 
-            var addedReports = reports.OrderBy(x => x.MaNhanVien)
+            var sortedReports = reports.OrderBy(x => x.MaNhanVien)
                 .ThenBy(x => DateTime.ParseExact(x.Ngay, "yyyy-MM-dd", null)).ToList();
 
-            int addedNumber = 1;
-            foreach (var result in addedReports)
+            int sortedNumber = 1;
+            foreach (var result in sortedReports)
             {
-                result.STT = addedNumber++;
+                result.STT = sortedNumber++;
             }
 
-            return addedReports;
+            return sortedReports;
         }
 
         // Retrieve all user IDs to dataTable
