@@ -191,8 +191,7 @@ namespace _lormeVo
                         lastDate = time;
                     else
                     {
-                        var calc = (time - lastDate.Value).TotalHours;
-                        calcTime += calc;
+                        calcTime += (time - lastDate.Value).TotalHours;
                         lastDate = time;
                     }
                 }
@@ -275,8 +274,7 @@ namespace _lormeVo
         {
             string sName = string.Empty, sPassword = string.Empty;
             int iPrivilege = 1;
-            var bSuccess = objZkeeper.SSR_SetUserInfo(machineNumber, enrollNo, sName, sPassword, iPrivilege, true);
-            return bSuccess;
+            return objZkeeper.SSR_SetUserInfo(machineNumber, enrollNo, sName, sPassword, iPrivilege, true);
         }
 
         // Upload one user's fingerprint template to terminal
@@ -346,14 +344,12 @@ namespace _lormeVo
 
         public bool ClearGLog(ZkemClient objZkeeper, int machineNumber)
         {
-            bool bClearGLog = objZkeeper.ClearGLog(machineNumber);
-            return bClearGLog;
+            return objZkeeper.ClearGLog(machineNumber);
         }
 
         public bool ClearAdmin(ZkemClient objZkeeper, int machineNumber)
         {
-            bool bClearAdmin = objZkeeper.ClearAdministrators(machineNumber);
-            return bClearAdmin;
+            return objZkeeper.ClearAdministrators(machineNumber);
         }
 
         // This function will fetch various machine data 
